@@ -47,7 +47,7 @@ public class BasicServerGUI : MonoBehaviour
                 GUILayout.BeginVertical("box");
                 string stationName = station.clientID.ToString();
                 // A station whose client is not connected is shown by its numeric client id.
-                if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out NetworkClient networkClient))
+                if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
                 {
                     stationName = networkClient.PlayerObject.GetComponent<NetworkVariableTest>().ClientComputerName.Value.ToString();
                 }
@@ -151,7 +151,7 @@ public class BasicServerGUI : MonoBehaviour
                         foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[i].stations)
                         {
                             // Stations whose client is no longer connected get no start call.
-                            if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out NetworkClient networkClient))
+                            if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
                             {
                                 int barriers = NetworkServer.instance.rooms[i].barriers;
                                 int nitros = NetworkServer.instance.rooms[i].nitros;
@@ -178,7 +178,7 @@ public class BasicServerGUI : MonoBehaviour
                         GUILayout.BeginVertical("box");
                         GUI.backgroundColor = Color.blue;
                         string stationName = station.clientID.ToString();
-                        if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out NetworkClient networkClient))
+                        if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
                         {
                             stationName = networkClient.PlayerObject.GetComponent<NetworkVariableTest>().ClientComputerName.Value.ToString();
                         }
@@ -215,7 +215,7 @@ public class BasicServerGUI : MonoBehaviour
                         foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[i].stations)
                         {
 
-                            if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out NetworkClient networkClient))
+                            if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
                             {
                                 // Only connected stations are told to quit.
                                 networkClient.PlayerObject.GetComponent<NetworkVariableTest>().QuitDownshiftClientRpc((ulong)station.clientID);
@@ -228,7 +228,7 @@ public class BasicServerGUI : MonoBehaviour
                     foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[i].stations)
                     {
                         string stationName = station.clientID.ToString();
-                        if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out NetworkClient networkClient))
+                        if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
                         {
                             stationName = networkClient.PlayerObject.GetComponent<NetworkVariableTest>().ClientComputerName.Value.ToString();
                         }

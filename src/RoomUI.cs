@@ -3,7 +3,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using Unity.Netcode;
-using NetworkServer;
+using static NetworkServer;
 
 /// <summary>
 /// Per-room operator panel. Each frame it mirrors one server room into the station slots, the
@@ -38,12 +38,12 @@ public class RoomUI : MonoBehaviour
     void Start(){
         // Binds to the server room whose roomID is roomUIID + 1. If none matches, room keeps the
         // uncreated shell set in the inspector.
-        for (int x = 0; x < NetworkServer.NetworkServer.instance.rooms.Count; x++)
+        for (int x = 0; x < NetworkServer.instance.rooms.Count; x++)
         {
-            if (roomUIID == NetworkServer.NetworkServer.instance.rooms[x].roomID - 1)
+            if (roomUIID == NetworkServer.instance.rooms[x].roomID - 1)
             {
 
-                room = NetworkServer.NetworkServer.instance.rooms[x];
+                room = NetworkServer.instance.rooms[x];
                 // This slot is picked by the room's position in the server list, not by roomUIID.
                 roomStations[x].room = room;
 
@@ -70,10 +70,10 @@ public class RoomUI : MonoBehaviour
 
                 // Slot x always shows server station x, so stations must hold at least as many
                 // entries as roomStations.
-                if (NetworkServer.NetworkServer.instance.stations[x].chosenRoomID == roomUIID + 1)
+                if (NetworkServer.instance.stations[x].chosenRoomID == roomUIID + 1)
                 {
-                    roomStations[x].stationName.text = "Station: " + NetworkServer.NetworkServer.instance.stations[x].computerName;
-                    roomStations[x].station = NetworkServer.NetworkServer.instance.stations[x];
+                    roomStations[x].stationName.text = "Station: " + NetworkServer.instance.stations[x].computerName;
+                    roomStations[x].station = NetworkServer.instance.stations[x];
                     if (roomStations[x].offOverlay.activeInHierarchy)
                     {
                         roomStations[x].offOverlay.SetActive(false);
@@ -220,9 +220,9 @@ public class RoomUI : MonoBehaviour
 
         // Only stations found both in the server list and in room.stations are reset, and they are
         // matched by reference.
-        for (int y = 0; y < NetworkServer.NetworkServer.instance.stations.Count; y++)
+        for (int y = 0; y < NetworkServer.instance.stations.Count; y++)
         {
-            NetworkServer.ArcadeStation ARstation = NetworkServer.NetworkServer.instance.stations[y];
+            NetworkServer.ArcadeStation ARstation = NetworkServer.instance.stations[y];
 
             for (int i = 0; i < room.stations.Count; i++)
             {
@@ -236,7 +236,7 @@ public class RoomUI : MonoBehaviour
                     // A station whose client has dropped is still reset here but gets no RPC.
                     if (NetworkManager.Singleton.ConnectedClients.TryGetValue(ARstation.clientID, out var client))
                     {
-                        client.PlayerObject.GetComponent<Arcade.NetworkVariableTest>().QuitDownshiftClientRpc(ARstation.clientID);
+                        client.PlayerObject.GetComponent<NetworkVariableTest>().QuitDownshiftClientRpc(ARstation.clientID);
                     }
                 }
             }

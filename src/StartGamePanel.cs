@@ -3,7 +3,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using Unity.Netcode;
-using NetworkServer;
+using static NetworkServer;
 
 
 /// <summary>
@@ -49,7 +49,7 @@ public class StartGamePanel : MonoBehaviour
 
             //Set the rooms values to the dropdowns
 
-            NetworkServer.Room chosenRoom = NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1];
+            NetworkServer.Room chosenRoom = NetworkServer.instance.rooms[roomIDKey - 1];
 
             // This is written every frame, so the room always holds whatever the controls show at
             // the moment Launch is pressed.
@@ -73,7 +73,7 @@ public class StartGamePanel : MonoBehaviour
             {
                 // Option row i is paired with server station i, so stations needs at least as many
                 // entries as roomStationOptions.
-                NetworkServer.ArcadeStation station = NetworkServer.NetworkServer.instance.stations[i];
+                NetworkServer.ArcadeStation station = NetworkServer.instance.stations[i];
                 RoomStationOptions stationUI = roomStationOptions[i];
 
                 if (station.chosenRoomID == roomIDKey)
@@ -130,25 +130,25 @@ public class StartGamePanel : MonoBehaviour
         int randomint = UnityEngine.Random.Range(127323954, 999999999);
 
         //2. Keep recalulating the random until found a unique one
-        while (NetworkServer.NetworkServer.instance.roomIDs.Contains(randomint)){
+        while (NetworkServer.instance.roomIDs.Contains(randomint)){
             // The int overload of Random.Range excludes its upper bound, so 999999999 itself is
             // never drawn.
             randomint = UnityEngine.Random.Range(127323954, 999999999);
         }
 
         //3. Add the random int to the room id 
-        NetworkServer.NetworkServer.instance.roomIDs.Add(randomint);
+        NetworkServer.instance.roomIDs.Add(randomint);
 
         //4. Generate a GUID taken from the previous
         string UIDRoomPun = randomint.ToString() + System.Guid.NewGuid().ToString();
             
         //5. Give the PUN ID to the room
-        NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].roomPUNID = UIDRoomPun;
+        NetworkServer.instance.rooms[roomIDKey - 1].roomPUNID = UIDRoomPun;
         //ROOM CONTROLS
         //Closes the room so no one can join
-        NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].open = false;
+        NetworkServer.instance.rooms[roomIDKey - 1].open = false;
         //If only one station in room, its singleplayer, else multiplayer
-        int multiplayer = NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].maxStations == 1 ? 0 : 1;
+        int multiplayer = NetworkServer.instance.rooms[roomIDKey - 1].maxStations == 1 ? 0 : 1;
 
         // Only choices 0 to 3 start a timer. For example, value 2 gives 45 minutes, so endTime is
         // startTime + 2700 s.
@@ -162,15 +162,15 @@ public class StartGamePanel : MonoBehaviour
             float startTime = Time.time;
             float endTime = startTime + (minutes * 60);
 
-            NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].startTime = startTime;
-            NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].endTime = endTime;
-            NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].sessionStarted = true;
+            NetworkServer.instance.rooms[roomIDKey - 1].startTime = startTime;
+            NetworkServer.instance.rooms[roomIDKey - 1].endTime = endTime;
+            NetworkServer.instance.rooms[roomIDKey - 1].sessionStarted = true;
 
         }
 
         // Only stations with a live client get the start RPC. A disconnected member is skipped,
         // but the room stays closed.
-        foreach (NetworkServer.ArcadeStation station in NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].stations)
+        foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[roomIDKey - 1].stations)
         {
             if (NetworkManager.Singleton.ConnectedClients.TryGetValue(station.clientID, out var client))
             {
@@ -179,17 +179,17 @@ public class StartGamePanel : MonoBehaviour
 
 
                 //Race Checkpoints
-                int barriers = NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].barriers;
+                int barriers = NetworkServer.instance.rooms[roomIDKey - 1].barriers;
                 //NITROOOOOOOO
-                int nitros = NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].nitros;
+                int nitros = NetworkServer.instance.rooms[roomIDKey - 1].nitros;
                 // Dropdown indices are shifted down by one, so index 0 is sent as -1.
-                int trackSelection = NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].trackSelection - 1;
-                int maxRaces = NetworkServer.NetworkServer.instance.rooms[roomIDKey - 1].maxRaces;
+                int trackSelection = NetworkServer.instance.rooms[roomIDKey - 1].trackSelection - 1;
+                int maxRaces = NetworkServer.instance.rooms[roomIDKey - 1].maxRaces;
                 int vehicleSelection = station.vehicleSelection - 1;
                 // The value is inverted: dropdown 0 sends 1, and any other value sends 0.
                 int transmissionType = station.transmissionType == 0 ? 1 : 0;
                 //What am i passsing through rpcs? ID Room PUN, Multiplayer or singleplayer, toggles, track, sliders.
-                client.PlayerObject.GetComponent<Arcade.NetworkVariableTest>().StartDownshiftClientRpc(station.clientID, UIDRoomPun, multiplayer, maxRaces, barriers, nitros, trackSelection, transmissionType,vehicleSelection);
+                client.PlayerObject.GetComponent<NetworkVariableTest>().StartDownshiftClientRpc(station.clientID, UIDRoomPun, multiplayer, maxRaces, barriers, nitros, trackSelection, transmissionType,vehicleSelection);
             }
         }
 

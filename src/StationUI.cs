@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using Unity.Netcode;
-using NetworkServer;
+using static NetworkServer;
 
 /// <summary>
 /// Operator tile for one cabinet slot. It shows the station's name, IP and room, and lets staff
@@ -29,8 +29,8 @@ public class StationUI : MonoBehaviour
                 mainPanel.SetActive(true);
             }
             //Pass ip and name to station object, if it has changed
-            string ip = client.PlayerObject.GetComponent<Arcade.NetworkVariableTest>().ClientIPAddress.Value.ToString();
-            string name = client.PlayerObject.GetComponent<Arcade.NetworkVariableTest>().ClientComputerName.Value.ToString();
+            string ip = client.PlayerObject.GetComponent<NetworkVariableTest>().ClientIPAddress.Value.ToString();
+            string name = client.PlayerObject.GetComponent<NetworkVariableTest>().ClientComputerName.Value.ToString();
             string inRoom = clientStation.chosenRoomID == -1 ? "" : "\nRoom: " + clientStation.chosenRoomID.ToString();
             stationNameRoom.text = "Station: " + name + "\nIP: " + ip + inRoom;
             // These are copied every frame so RoomUI and StartGamePanel can read the name from the
@@ -47,12 +47,12 @@ public class StationUI : MonoBehaviour
                 List<TMP_Dropdown.OptionData> ddm = new List<TMP_Dropdown.OptionData>();
 
                 //Basic option
-                string basic = NetworkServer.NetworkServer.instance.openRoomCount == 0 ? "Create Room" : "Join/Create Room";
+                string basic = NetworkServer.instance.openRoomCount == 0 ? "Create Room" : "Join/Create Room";
                 TMP_Dropdown.OptionData basicddm = new TMP_Dropdown.OptionData(basic);
                 ddm.Add(basicddm);
 
                 //Joinable Rooms - Not single player, has space and is created
-                foreach (NetworkServer.Room room in NetworkServer.NetworkServer.instance.rooms)
+                foreach (NetworkServer.Room room in NetworkServer.instance.rooms)
                 {
                     // Only open multiplayer rooms with spare spots are listed. Single-station
                     // rooms never take joiners.
@@ -126,29 +126,29 @@ public class StationUI : MonoBehaviour
         TMP_Dropdown.OptionData selectedOption = joinRoom.options[index];
 
         //This means it fills up, so to find the create multiplayer, its the open room spots value
-        if (index == NetworkServer.NetworkServer.instance.openRoomCount + 1)
+        if (index == NetworkServer.instance.openRoomCount + 1)
         {
-            NetworkServer.NetworkServer.instance.CreateRoom(clientStation,6);
+            NetworkServer.instance.CreateRoom(clientStation,6);
 
         }
 
         //The next one after it to find the create singleplayer, so its the open room spot value +1
-        if (index == NetworkServer.NetworkServer.instance.openRoomCount + 2)
+        if (index == NetworkServer.instance.openRoomCount + 2)
         {
-            NetworkServer.NetworkServer.instance.CreateRoom(clientStation, 1);
+            NetworkServer.instance.CreateRoom(clientStation, 1);
         }
 
         //Check if its the Join Room + Basic Options
-        if (index < NetworkServer.NetworkServer.instance.openRoomCount + 1 && index != 0)
+        if (index < NetworkServer.instance.openRoomCount + 1 && index != 0)
         {
             // The entry text is compared against each list position, so the room at index i-1 must
             // carry roomID i.
-            for (int i = 1; i <= NetworkServer.NetworkServer.instance.rooms.Count; i++)
+            for (int i = 1; i <= NetworkServer.instance.rooms.Count; i++)
             {
                 //Open Rooms
                 if (selectedOption.text == "Join Room " + i)
                 {
-                    NetworkServer.NetworkServer.instance.rooms[i-1].JoinRoom(clientStation);
+                    NetworkServer.instance.rooms[i-1].JoinRoom(clientStation);
                 }
             }
 

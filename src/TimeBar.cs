@@ -1,4 +1,4 @@
-using NetworkServer;
+using static NetworkServer;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

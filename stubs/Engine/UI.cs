@@ -1,0 +1,145 @@
+// Stand-in for the engine's uGUI (UnityEngine.UI, UnityEngine.Events) and for TextMeshPro (TMPro),
+// which are not here: the components that the scenes bind, with the onClick and onValueChanged events
+// that reach the handlers the scene names. A text prints its new text, with its object's name, when it
+// changes, and a dropdown its options: that is the screen. UnityEngine.Rendering only has to exist.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> calls = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) => calls.Add(call);
+
+        public void Invoke() => calls.ToList().ForEach(call => call());
+    }
+
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) => calls.Add(call);
+
+        public void Invoke(T0 arg0) => calls.ToList().ForEach(call => call(arg0));
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Button : MonoBehaviour
+    {
+        public UnityEvent onClick = new UnityEvent();
+    }
+
+    public class Toggle : MonoBehaviour
+    {
+        bool on = true;
+        public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
+
+        public bool isOn
+        {
+            get => on;
+            set
+            {
+                if (on == value) { return; }
+                on = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class Image : MonoBehaviour
+    {
+        public float fillAmount = 1;
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat { UInt16, UInt32 }
+}
+
+namespace TMPro
+{
+    public class TMP_Text : MonoBehaviour
+    {
+        string current = "";
+
+        public string text
+        {
+            get => current;
+            set
+            {
+                if (value == current) { return; }
+                current = value;
+                Debug.Log(name + ": " + value?.Replace("\n", " | "));
+            }
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TMP_InputField : MonoBehaviour
+    {
+        string current = "";
+        public UnityEvent<string> onValueChanged = new UnityEvent<string>();
+
+        public string text
+        {
+            get => current;
+            set
+            {
+                if (value == current) { return; }
+                current = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class TMP_Dropdown : MonoBehaviour
+    {
+        public class OptionData
+        {
+            public string text;
+
+            public OptionData(string text) { this.text = text; }
+        }
+
+        int current;
+        List<OptionData> list = new List<OptionData>();
+        string shown = "";
+        public UnityEvent<int> onValueChanged = new UnityEvent<int>();
+
+        public int value
+        {
+            get => current;
+            set
+            {
+                if (value == current) { return; }
+                current = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public List<OptionData> options
+        {
+            get => list;
+            set
+            {
+                list = value;
+                string texts = string.Join(" | ", list.Select((option, i) => i + " " + option.text));
+                if (texts == shown) { return; }
+                shown = texts;
+                Debug.Log(name + " options: " + texts);
+            }
+        }
+    }
+}
