@@ -6,6 +6,8 @@ using System;
 using System.Linq;
 using System.Reflection;
 using TMPro;
+using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -34,10 +36,115 @@ public static class Scenes
         EngineLoop.Clear();
         switch (args.FirstOrDefault())
         {
+            case "server": Server(); break;
             case "dropdown": Dropdown(); break;
-            default: throw new ArgumentException("usage: Example.exe dropdown");
+            default: throw new ArgumentException("usage: Example.exe server | dropdown");
         }
         EngineLoop.Load();
+    }
+
+    static readonly string[] Tracks = { "Choose in Game", "Tri-Pines", "Red Dunes", "Coastal Cruise", "Arctic Circle", "Highland Hills" };
+    static readonly string[] RaceAmounts = { "15 Minutes", "30 Minutes", "45 Minutes", "60 Minutes", "Unlimited", "1 Race", "2 Races", "3 Races", "4 Races", "5 Races", "6 Races" };
+    static readonly string[] Vehicles = { "Choose in Game", "'76 Competitor", "GT-400F", "Hakosuka R", "Stuttgart119", "Takumi 86", "V10 Hurricane" };
+
+    /// <summary>The operator console. The actions `connect <name> <ip>` (a station connects with its
+    /// player object, then its name and IP arrive) and `drop <client id>` play the network's part.</summary>
+    static void Server()
+    {
+        NetworkManager networkManager = NetworkManagerObject(out NetworkServer server, out _);
+        networkManager.GetComponent<NetworkFinder>().isServer = true;
+        for (int i = 1; i <= 6; i++)
+        {
+            StationUI station = Add<StationUI>("Station" + i);
+            station.stationNameRoom = Add<TextMeshProUGUI>($"Station{i}.Name");
+            station.stationInfo = Add<TextMeshProUGUI>($"Station{i}.Info");
+            station.mainPanel = new GameObject($"Station{i}.Panel");
+            station.joinRoom = Add<TMP_Dropdown>($"Station{i}.JoinRoom");
+            station.joinRoom.onValueChanged.AddListener(_ => station.DropDownChanged());
+            server.stationUIs.Add(station);
+
+            RoomUI room = Add<RoomUI>("Room" + i);
+            room.statusText = Add<TextMeshProUGUI>($"Room{i}.Status");
+            room.timeBar = Add<TimeBar>($"Room{i}.TimeBar");
+            room.timeBar.timeText = Add<TextMeshProUGUI>($"Room{i}.Time");
+            room.timeBar.timeProgress = Add<Image>($"Room{i}.Progress");
+            room.timeBar.timeProgress.gameObject.AddComponent<RectTransform>().rect = new Rect(0, 0, 600, 20);
+            room.timeBar.icon = Add<RectTransform>($"Room{i}.Icon");
+            room.roomCreatedPanel = new GameObject($"Room{i}.Created");
+            room.roomNotCreatedPanel = new GameObject($"Room{i}.NotCreated");
+            room.startGameButton = Button($"Room{i}.Start", room.StartGame);
+            room.quitGameButton = Button($"Room{i}.Quit", room.QuitDownshift);
+            room.closeRoomButton = Button($"Room{i}.Close", room.CloseRoom);
+            room.roomStations = Enumerable.Range(1, 6).Select(j =>
+            {
+                RoomStationUI slot = Add<RoomStationUI>($"Room{i}.Station{j}");
+                slot.stationName = Add<TextMeshProUGUI>($"Room{i}.Station{j}.Name");
+                slot.kickButton = Add<Button>($"Room{i}.Station{j}.Kick");
+                slot.offOverlay = new GameObject($"Room{i}.Station{j}.Off");
+                return slot;
+            }).ToList();
+            server.roomUIs.Add(room);
+        }
+
+        StartGamePanel panel = Add<StartGamePanel>("StartGame");
+        panel.startGameUI = new GameObject("StartGame.Panel");
+        panel.closeButton = Button("StartGame.Close", panel.CloseStartGamePanel);
+        Button("StartGame.Launch", panel.LaunchDownshift);
+        panel.trackDD = Options(Add<TMP_Dropdown>("StartGame.Track"), Tracks);
+        panel.raceAmountDD = Options(Add<TMP_Dropdown>("StartGame.Races"), RaceAmounts);
+        panel.nitroToggle = Add<Toggle>("StartGame.Nitros");
+        panel.barriersToggle = Add<Toggle>("StartGame.Barriers");
+        panel.barriersToggle.isOn = false;
+        panel.roomStationOptions = Enumerable.Range(1, 6).Select(j =>
+        {
+            RoomStationOptions options = Add<RoomStationOptions>($"StartGame.Station{j}");
+            options.overlay = new GameObject($"StartGame.Station{j}.Overlay");
+            options.stationText = Add<TextMeshProUGUI>($"StartGame.Station{j}.Name");
+            options.transmission = Options(Add<TMP_Dropdown>($"StartGame.Station{j}.Transmission"), "Automatic", "Manual");
+            options.vehicle = Options(Add<TMP_Dropdown>($"StartGame.Station{j}.Vehicle"), Vehicles);
+            return options;
+        }).ToList();
+        Add<BasicServerGUI>("ServerGUI");
+
+        EngineLoop.actions["connect"] = words =>
+        {
+            GameObject player = Player();
+            networkManager.ConnectClient(player);
+            player.GetComponent<NetworkVariableTest>().SendClientComputerNameServerRpc(words[0], words[1]);
+        };
+        EngineLoop.actions["drop"] = words => networkManager.DisconnectClient(ulong.Parse(words[0]));
+    }
+
+    /// <summary>The NetworkManager object of the server and station scenes: NetworkServer and
+    /// NetworkClient start disabled, and NetworkFinder enables the right one.</summary>
+    static NetworkManager NetworkManagerObject(out NetworkServer server, out NetworkClient client)
+    {
+        GameObject managerObject = new GameObject("NetworkManager");
+        NetworkManager networkManager = managerObject.AddComponent<NetworkManager>();
+        managerObject.AddComponent<UnityTransport>();
+        server = managerObject.AddComponent<NetworkServer>();
+        server.enabled = false;
+        client = managerObject.AddComponent<NetworkClient>();
+        client.enabled = false;
+        managerObject.AddComponent<NetworkFinder>().networkManager = networkManager;
+        return networkManager;
+    }
+
+    /// <summary>A station's player object, as its prefab holds it.</summary>
+    static GameObject Player()
+    {
+        GameObject player = new GameObject("Player");
+        player.AddComponent<NetworkObject>();
+        player.AddComponent<NetworkVariableTest>();
+        player.AddComponent<Rigidbody>();
+        return player;
+    }
+
+    static Button Button(string name, UnityEngine.Events.UnityAction onClick)
+    {
+        Button button = Add<Button>(name);
+        button.onClick.AddListener(onClick);
+        return button;
     }
 
     static void Dropdown()
@@ -48,7 +155,7 @@ public static class Scenes
         Inspect(sample, "text", Add<TextMeshProUGUI>("Dropdown.Text"));
         Inspect(sample, "dropdownWithoutPlaceholder", Options(Add<TMP_Dropdown>("Dropdown.Plain"), "Option A", "Option B", "Option C"));
         Inspect(sample, "dropdownWithPlaceholder", placeholder);
-        Add<Button>("Dropdown.Button").onClick.AddListener(sample.OnButtonClick);
+        Button("Dropdown.Button", sample.OnButtonClick);
     }
 
     static T Add<T>(string name) where T : Component, new() => new GameObject(name).AddComponent<T>();

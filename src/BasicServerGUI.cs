@@ -58,10 +58,12 @@ public class BasicServerGUI : MonoBehaviour
                     case -1:
                         if (GUILayout.Button("Multiplayer Room", optionButtons))
                         {
+                            NetworkServer.instance.CreateRoom(station, 6);
                             return;
                         }
                         if (GUILayout.Button("Single Player w/ AI Room", optionButtons))
                         {
+                            NetworkServer.instance.CreateRoom(station, 1);
                             return;
                         }
                         foreach (NetworkServer.Room room in NetworkServer.instance.rooms)

@@ -76,6 +76,7 @@ namespace UnityEngine
                 GUI.BeginPass();
                 Send(Live().Where(b => b.started).ToList(), "OnGUI", null);
                 GUI.EndPass();
+                objects.SelectMany(o => o.components.OfType<TMP_Text>()).ToList().ForEach(text => text.Show());
             });
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the engine's uGUI (UnityEngine.UI, UnityEngine.Events) and for TextMeshPro (TMPro),
 // which are not here: the components that the scenes bind, with the onClick and onValueChanged events
 // that reach the handlers the scene names. A text prints its new text, with its object's name, when it
-// changes, and a dropdown its options: that is the screen. UnityEngine.Rendering only has to exist.
+// has changed at the end of a frame, and a dropdown its options: that is the screen.
+// UnityEngine.Rendering only has to exist.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -71,17 +72,16 @@ namespace TMPro
 {
     public class TMP_Text : MonoBehaviour
     {
-        string current = "";
+        string current = "", shown = "";
 
-        public string text
+        public string text { get => current; set => current = value; }
+
+        /// <summary>At the end of a frame, as the engine draws it.</summary>
+        internal void Show()
         {
-            get => current;
-            set
-            {
-                if (value == current) { return; }
-                current = value;
-                Debug.Log(name + ": " + value?.Replace("\n", " | "));
-            }
+            if (current == shown) { return; }
+            shown = current;
+            Debug.Log(name + ": " + current?.Replace("\n", " | "));
         }
     }
 
