@@ -37,8 +37,9 @@ public static class Scenes
         switch (args.FirstOrDefault())
         {
             case "server": Server(); break;
+            case "station": Station(); break;
             case "dropdown": Dropdown(); break;
-            default: throw new ArgumentException("usage: Example.exe server | dropdown");
+            default: throw new ArgumentException("usage: Example.exe server | station | dropdown");
         }
         EngineLoop.Load();
     }
@@ -113,6 +114,38 @@ public static class Scenes
             player.GetComponent<NetworkVariableTest>().SendClientComputerNameServerRpc(words[0], words[1]);
         };
         EngineLoop.actions["drop"] = words => networkManager.DisconnectClient(ulong.Parse(words[0]));
+    }
+
+    /// <summary>The launcher on a station. The actions `start <session> <mode> <races> <barriers>
+    /// <nitros> <track> <transmission> <vehicle>` and `quit` bring the server's orders to the
+    /// station's own player object, as Netcode does when they arrive.</summary>
+    static void Station()
+    {
+        NetworkManager networkManager = NetworkManagerObject(out _, out NetworkClient client);
+        networkManager.NetworkConfig.PlayerPrefab = Player();
+        networkManager.NetworkConfig.PlayerPrefab.SetActive(false);
+        client.IsAllLocal = true;
+        ClientLauncherPanel launcher = client.launcherPanel = Add<ClientLauncherPanel>("Launcher");
+        launcher.clientInfoText = Add<TextMeshProUGUI>("Launcher.Info");
+        launcher.expandText = Add<TextMeshProUGUI>("Launcher.Arrow");
+        launcher.computerNameInputField = Add<TMP_InputField>("Launcher.ComputerName");
+        launcher.computerNameInputField.onValueChanged.AddListener(_ => launcher.ComputerNameChange());
+        launcher.clientOptionPanel = new GameObject("Launcher.Options");
+        Button("Launcher.Expand", launcher.Expand);
+        LoadOnStartup startup = Add<LoadOnStartup>("Startup");
+        startup.text = new GameObject("Startup.Text");
+        startup.toggle = Add<Toggle>("Startup.Toggle");
+        startup.toggle.onValueChanged.AddListener(_ => startup.StartupToggle());
+        Add<GameLauncherSettings>("GameLauncherSettings");
+        Add<BasicServerGUI>("ServerGUI");
+
+        NetworkVariableTest Own() => networkManager.LocalClient.PlayerObject.GetComponent<NetworkVariableTest>();
+        EngineLoop.actions["start"] = words =>
+        {
+            int[] n = words.Skip(1).Select(int.Parse).ToArray();
+            Own().StartDownshiftClientRpc(networkManager.LocalClientId, words[0], n[0], n[1], n[2], n[3], n[4], n[5], n[6]);
+        };
+        EngineLoop.actions["quit"] = words => Own().QuitDownshiftClientRpc(networkManager.LocalClientId);
     }
 
     /// <summary>The NetworkManager object of the server and station scenes: NetworkServer and

@@ -85,13 +85,11 @@ public class NetworkVariableTest : NetworkBehaviour
                 var drives = DriveInfo.GetDrives();
                 for(int i = 0; i < drives.Length; i++)
                 {
-                    // Builds the candidate path from the volume label, not the drive's root name,
-                    // so a match depends on how each volume is labelled.
-                    string path = drives[i].VolumeLabel + NetworkFilepath + appFileName;
+                    string path = drives[i].Name + NetworkFilepath + appFileName;
                     UnityEngine.Debug.Log(path);
                     if (File.Exists(path))
                     {
-                        NetworkPath = drives[i].VolumeLabel + NetworkFilepath;
+                        NetworkPath = drives[i].Name + NetworkFilepath;
                         isFound = true;
                         // The first drive holding the executable wins; later drives are not
                         // checked.
