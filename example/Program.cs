@@ -38,8 +38,9 @@ public static class Scenes
         {
             case "server": Server(); break;
             case "station": Station(); break;
+            case "files": Files(args); break;
             case "dropdown": Dropdown(); break;
-            default: throw new ArgumentException("usage: Example.exe server | station | dropdown");
+            default: throw new ArgumentException("usage: Example.exe server | station | files [<original> <copy> <unzip>] | dropdown");
         }
         EngineLoop.Load();
     }
@@ -146,6 +147,33 @@ public static class Scenes
             Own().StartDownshiftClientRpc(networkManager.LocalClientId, words[0], n[0], n[1], n[2], n[3], n[4], n[5], n[6]);
         };
         EngineLoop.actions["quit"] = words => Own().QuitDownshiftClientRpc(networkManager.LocalClientId);
+    }
+
+    /// <summary>The file packer and sender, its three folders given as arguments (else the code's
+    /// own). The action `send <address>` has CompressWholeDirectory zip the listed files of the copy
+    /// folder and send them to the station at that address.</summary>
+    static void Files(string[] args)
+    {
+        GameFileHandler handler = Add<GameFileHandler>("GameFileHandler");
+        if (args.Length > 3)
+        {
+            handler.originalPath = args[1];
+            handler.copyPath = args[2];
+            handler.copyPathUnzip = args[3];
+        }
+        GameFileTransferer transferer = Add<GameFileTransferer>("GameFileTransferer");
+        BasicFileHandlerGUI gui = Add<BasicFileHandlerGUI>("BasicFileHandlerGUI");
+        gui.systemInfoText = Add<TextMeshProUGUI>("Files.Info");
+        gui.directoryText = Add<TMP_InputField>("Files.Directory");
+        Button("Files.BeginCompression", handler.BeginCompression);
+        Button("Files.BeginDecompression", handler.BeginDecompression);
+        Button("Files.GetAllFileInfos", handler.GetAllFileInfos);
+        Button("Files.StartReceiveStream", transferer.StartReceiveStream);
+        Button("Files.ParallelUnzipTest", transferer.ParallelUnzipTest);
+        StationUI station = Add<StationUI>("Station");
+        station.enabled = false;
+        station.stationInfo = Add<TextMeshProUGUI>("Station.Info");
+        EngineLoop.actions["send"] = words => handler.CompressWholeDirectory(handler.copyPath, words[0], station);
     }
 
     /// <summary>The NetworkManager object of the server and station scenes: NetworkServer and
