@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using TMPro;
+using Unity.Mathematics;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;
@@ -39,8 +40,10 @@ public static class Scenes
             case "server": Server(); break;
             case "station": Station(); break;
             case "files": Files(args); break;
+            case "host": Host(); break;
+            case "grid" when args.Length > 2: Grid(int.Parse(args[1]), int.Parse(args[2])); break;
             case "dropdown": Dropdown(); break;
-            default: throw new ArgumentException("usage: Example.exe server | station | files [<original> <copy> <unzip>] | dropdown");
+            default: throw new ArgumentException("usage: Example.exe server | station | files [<original> <copy> <unzip>] | host | grid <x> <y> | dropdown");
         }
         EngineLoop.Load();
     }
@@ -174,6 +177,26 @@ public static class Scenes
         station.enabled = false;
         station.stationInfo = Add<TextMeshProUGUI>("Station.Info");
         EngineLoop.actions["send"] = words => handler.CompressWholeDirectory(handler.copyPath, words[0], station);
+    }
+
+    /// <summary>A host started by NetworkHost; its own client's player object pushes its body.</summary>
+    static void Host()
+    {
+        GameObject managerObject = new GameObject("NetworkManager");
+        NetworkManager networkManager = managerObject.AddComponent<NetworkManager>();
+        managerObject.AddComponent<UnityTransport>();
+        GameObject player = networkManager.NetworkConfig.PlayerPrefab = Player();
+        player.AddComponent<RandomForceTick>();
+        player.SetActive(false);
+        managerObject.AddComponent<NetworkHost>();
+    }
+
+    static void Grid(int x, int y)
+    {
+        FloorGrid grid = Add<FloorGrid>("FloorGrid");
+        grid.gameObject.AddComponent<MeshFilter>();
+        grid.gameObject.AddComponent<MeshRenderer>();
+        grid.gridSquares = new int2(x, y);
     }
 
     /// <summary>The NetworkManager object of the server and station scenes: NetworkServer and
