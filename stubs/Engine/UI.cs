@@ -29,6 +29,14 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
 
         public void Invoke(T0 arg0) => calls.ToList().ForEach(call => call(arg0));
+
+        /// <summary>Sets a control's value and, when it has changed, tells the listeners.</summary>
+        internal void Change(ref T0 field, T0 value)
+        {
+            if (EqualityComparer<T0>.Default.Equals(field, value)) { return; }
+            field = value;
+            Invoke(value);
+        }
     }
 }
 
@@ -44,16 +52,7 @@ namespace UnityEngine.UI
         bool on = true;
         public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 
-        public bool isOn
-        {
-            get => on;
-            set
-            {
-                if (on == value) { return; }
-                on = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+        public bool isOn { get => on; set => onValueChanged.Change(ref on, value); }
     }
 
     public class Image : MonoBehaviour
@@ -92,16 +91,7 @@ namespace TMPro
         string current = "";
         public UnityEvent<string> onValueChanged = new UnityEvent<string>();
 
-        public string text
-        {
-            get => current;
-            set
-            {
-                if (value == current) { return; }
-                current = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+        public string text { get => current; set => onValueChanged.Change(ref current, value); }
     }
 
     public class TMP_Dropdown : MonoBehaviour
@@ -118,16 +108,7 @@ namespace TMPro
         string shown = "";
         public UnityEvent<int> onValueChanged = new UnityEvent<int>();
 
-        public int value
-        {
-            get => current;
-            set
-            {
-                if (value == current) { return; }
-                current = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+        public int value { get => current; set => onValueChanged.Change(ref current, value); }
 
         public List<OptionData> options
         {
