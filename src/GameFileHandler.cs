@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -65,7 +66,7 @@ public class GameFileHandler : MonoBehaviour
         Debug.Log("Time: " + time);
     }
 
-    public void BeginDecompression()
+    public async void BeginDecompression()
     {
         DirectoryInfo directorySelected = new DirectoryInfo(copyPath);
         if (!Directory.Exists(copyPathUnzip))
@@ -74,12 +75,16 @@ public class GameFileHandler : MonoBehaviour
         }
         fileCount = 0;
 
-        GUnZipDirectoryParallel(directorySelected, copyPath, copyPathUnzip);
+        Task decompressing = GUnZipDirectoryParallel(directorySelected, copyPath, copyPathUnzip);
         
         originalPathFileCount = Directory.GetFiles(copyPath, "*.*", SearchOption.AllDirectories).Count();
         time = 0;
         timeStarted = Time.time;
         isCompressing = true;
+
+        await decompressing;
+        time = Time.time - timeStarted;
+        Debug.Log("Time: " + time);
     }
 
     public void Update()
@@ -88,6 +93,13 @@ public class GameFileHandler : MonoBehaviour
         {
             if (CompressingTasks[i].compressingTask != null && CompressingTasks[i].compressingTask.IsCompleted)
             {
+                // A zip that failed is not sent.
+                if (CompressingTasks[i].compressingTask.IsFaulted)
+                {
+                    Debug.Log("Compressing failed: " + CompressingTasks[i].compressingTask.Exception.GetBaseException().Message);
+                    CompressingTasks[i].compressingTask = null;
+                    continue;
+                }
                 Debug.Log("Compressing is Done!  Sending File to Client.");
                 CompressingTasks[i].compressingTask.Dispose();
                 CompressingTasks[i].compressingTask = null;
@@ -101,7 +113,7 @@ public class GameFileHandler : MonoBehaviour
         Debug.Log("doing the thing");
         try
         {
-            using (FileStream zipToOpen = new FileStream(copyPath + ".zip", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream zipToOpen = new FileStream(copyPath + ".zip", FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Create, true))
                 {
@@ -128,6 +140,7 @@ public class GameFileHandler : MonoBehaviour
         {
             Debug.Log(e.Message);
             Debug.Log(e.StackTrace);
+            throw;
         }
         Debug.Log("thing done???");
     }
@@ -148,7 +161,7 @@ public class GameFileHandler : MonoBehaviour
                 CompressFile(files[x], originalPath, copyPath);
             });
 
-            fileCount += fileCountBag.Count();
+            Interlocked.Add(ref fileCount, fileCountBag.Count());
             Task[] subTasks = new Task[dirs.Length];
             Parallel.For(0, dirs.Length, (int x, ParallelLoopState state) =>
             {
@@ -158,12 +171,12 @@ public class GameFileHandler : MonoBehaviour
         });
     }
 
-    public void GUnZipDirectoryParallel(DirectoryInfo directory, string originalPath, string copyPath)
+    public Task GUnZipDirectoryParallel(DirectoryInfo directory, string originalPath, string copyPath)
     {
         DirectoryInfo[] directories = directory.GetDirectories();
         FileInfo[] files = directory.GetFiles();
 
-        Task.Run(() =>
+        return Task.Run(() =>
         {
             ConcurrentBag<int> fileCountBag = new ConcurrentBag<int>();
             Parallel.For(0, files.Length, (int x, ParallelLoopState state) =>
@@ -171,10 +184,10 @@ public class GameFileHandler : MonoBehaviour
                 fileCountBag.Add(x);
                 DecompressFile(files[x], originalPath, copyPath);
             });
-            fileCount += fileCountBag.Count();
+            Interlocked.Add(ref fileCount, fileCountBag.Count());
             Parallel.For(0, directories.Length, (int x, ParallelLoopState state) =>
             {
-                GUnZipDirectoryParallel(directories[x], originalPath, copyPath);
+                GUnZipDirectoryParallel(directories[x], originalPath, copyPath).Wait();
             });
         });
     }

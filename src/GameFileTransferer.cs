@@ -32,7 +32,7 @@ public class GameFileTransferer : MonoBehaviour
     {
         if (parallelUnzipTask != null && parallelUnzipTask.IsCompleted)
         {
-            Debug.Log("Unzipped Complete!!!");
+            Debug.Log(parallelUnzipTask.IsFaulted ? "Unzip failed: " + parallelUnzipTask.Exception.GetBaseException().Message : "Unzipped Complete!!!");
             parallelUnzipTask = null;
         }
     }
@@ -61,12 +61,16 @@ public class GameFileTransferer : MonoBehaviour
     {
         tcpListener = new TcpListener(IPAddress.Any, port);
         tcpListener.Start();
+        cancellationTokens = new CancellationTokenSource();
+        CancellationToken token = cancellationTokens.Token;
+        // Cancelling stops the listener, so a waiting accept returns and the loop ends.
+        token.Register(tcpListener.Stop);
 
         clientMessage = "Receiving started";
         serverTask = Task.Run(() =>
         {
             clientMessage = "Waiting for a connection... ";
-            while (true)
+            while (!token.IsCancellationRequested)
             {
                
                 try
@@ -89,7 +93,9 @@ public class GameFileTransferer : MonoBehaviour
                     tcpClient.Close();
                     int bytes = File.ReadAllBytes("package.zip").Length;
                     clientMessage = "Extracting... " + bytes + " bytes";
-                    parallelUnzipTask = ParallelUnzip();
+                    // The next transfer waits until this one is extracted.
+                    Task unzipTask = parallelUnzipTask = ParallelUnzip();
+                    unzipTask.Wait();
                     clientMessage = "Extracted package.zip";
                 }
                 catch (Exception e)
@@ -151,7 +157,7 @@ public class GameFileTransferer : MonoBehaviour
             Directory.CreateDirectory("Extraction");
         }
 
-        string extractPath = Environment.CurrentDirectory + @"\" + "Extraction";
+        string extractPath = Path.Combine(Environment.CurrentDirectory, "Extraction");
         string extractRoot = Path.GetFullPath(extractPath);
         if (!extractRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
         {
@@ -198,7 +204,11 @@ public class GameFileTransferer : MonoBehaviour
                         Directory.CreateDirectory(s1);
                     }
 
-                    fileEntry.ExtractToFile(path2, true);
+                    // A folder entry only makes its folder.
+                    if (fileEntry.Name.Length > 0)
+                    {
+                        fileEntry.ExtractToFile(path2, true);
+                    }
                 };
             });
         });

@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 public class FilesTests
@@ -52,8 +55,30 @@ public class FilesTests
         Scene.Do("click Files.BeginCompression");
         Scene.Until(() => GameFileHandler.instance.time > 0);
         Scene.Do("click Files.BeginDecompression");
-        Scene.Until(() => SameBytes(Path.Combine(Original, "sub", "b.bin"), Path.Combine(Unzip, "sub", "b.bin")));
+        Scene.Until(() => GameFileHandler.instance.time > 0);
+        Assert.True(SameBytes(Path.Combine(Original, "sub", "b.bin"), Path.Combine(Unzip, "sub", "b.bin")));
         Assert.Equal("first", File.ReadAllText(Path.Combine(Unzip, "a.txt")));
+
+        File.WriteAllText(Path.Combine(Copy, "sub", "bad.gz"), "not gzip");
+        Scene.Do("click Files.BeginDecompression");
+        Scene.Until(() => Scene.Output.Contains("Exception:"));
+        Assert.Equal(0, GameFileHandler.instance.time);
+    }
+
+    [Fact]
+    public void AZipThatFailsIsNeitherMarkedReadyNorSent()
+    {
+        Build();
+        Directory.CreateDirectory(Copy);
+        File.Copy(Path.Combine(Original, "a.txt"), Path.Combine(Copy, "a.txt"));
+        Directory.CreateDirectory(Copy + ".zip");
+        Scene.Do("click Files.GetAllFileInfos");
+        Scene.Until(() => GameFileHandler.instance.cango || Scene.Output.Contains("Exception:"));
+        Assert.False(GameFileHandler.instance.cango);
+
+        Scene.Do("send 127.0.0.1");
+        Scene.Until(() => GameFileHandler.instance.CompressingTasks[0].compressingTask == null);
+        Assert.DoesNotContain("Sending File", Scene.Output);
     }
 
     [Fact]
@@ -71,6 +96,12 @@ public class FilesTests
         Assert.Equal("first", File.ReadAllText(Path.Combine("Extraction", "a.txt")));
         Assert.Equal("Compressing File...", Scene.Text("Station.Info"));
         Assert.Equal($"File Handler\nCurrent Directory: {Environment.CurrentDirectory}\nExtracted package.zip", Scene.Text("Files.Info"));
+
+        // Quitting stops the receiver and frees its port.
+        EngineLoop.Quit();
+        TcpListener listener = new TcpListener(IPAddress.Any, 12734);
+        listener.Start();
+        listener.Stop();
     }
 
     [Fact]
@@ -84,10 +115,14 @@ public class FilesTests
         {
             zip.CreateEntryFromFile(Path.Combine(Original, "a.txt"), "good.txt");
             zip.CreateEntryFromFile(Path.Combine(Original, "a.txt"), "../evil.txt");
+            zip.CreateEntry("sub/");
+            zip.CreateEntryFromFile(Path.Combine(Original, "a.txt"), "sub/good.txt");
         }
         Scene.Do("click Files.ParallelUnzipTest");
         ExtractionDone();
+        Assert.Contains("Unzipped Complete!!!", Scene.Output);
         Assert.True(File.Exists(Path.Combine("Extraction", "good.txt")));
+        Assert.True(File.Exists(Path.Combine("Extraction", "sub", "good.txt")));
         Assert.False(File.Exists("evil.txt"));
     }
 }

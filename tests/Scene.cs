@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -11,9 +12,16 @@ using Xunit;
 static class Scene
 {
     static float now;
+    static TextWriter output;
+    static StringWriter written;
 
     public static void Build(params string[] args)
     {
+        // What the scene writes to the console, the engine's log among it, is kept for Output.
+        written = new StringWriter();
+        output = TextWriter.Synchronized(written);
+        Console.SetOut(output);
+        Console.SetError(output);
         Scenes.Build(args);
         now = 0;
         Frames(0.1f);
@@ -48,6 +56,12 @@ static class Scene
             Thread.Sleep(25);
         }
         Assert.True(done());
+    }
+
+    /// <summary>What the scene has written to the console so far.</summary>
+    public static string Output
+    {
+        get { lock (output) { return written.ToString(); } }
     }
 
     public static string Text(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
