@@ -2,9 +2,12 @@ using UnityEngine;
 using TMPro;
 using Unity.Netcode;
 using System;
+using System.Collections.Generic;
 public class BasicServerGUI : MonoBehaviour
 {
     public Color backgroundColor;
+    private Vector2 stationScrollPosition;
+    private Dictionary<int, Vector2> roomScrollPositions = new Dictionary<int, Vector2>();
 
     /// <summary>
     /// OnGUI runs several times per frame, once for layout and once for each event, so the styles
@@ -39,7 +42,7 @@ public class BasicServerGUI : MonoBehaviour
 
             GUILayout.BeginArea(new Rect(10, 10, 300, 1200));
             GUILayout.Label($"Mode: {(networkManager.IsHost ? "Host" : networkManager.IsServer ? "Server" : "Client")}", stationText);
-            GUILayout.BeginScrollView(Vector2.zero, GUILayout.Width(280), GUILayout.Height(1000));
+            stationScrollPosition = GUILayout.BeginScrollView(stationScrollPosition, GUILayout.Width(280), GUILayout.Height(1000));
 
             // Left column: every known station, whether or not it is in a room.
             foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.stations)
@@ -59,12 +62,12 @@ public class BasicServerGUI : MonoBehaviour
                         if (GUILayout.Button("Multiplayer Room", optionButtons))
                         {
                             NetworkServer.instance.CreateRoom(station, 6);
-                            return;
+                            GUIUtility.ExitGUI();
                         }
                         if (GUILayout.Button("Single Player w/ AI Room", optionButtons))
                         {
                             NetworkServer.instance.CreateRoom(station, 1);
-                            return;
+                            GUIUtility.ExitGUI();
                         }
                         foreach (NetworkServer.Room room in NetworkServer.instance.rooms)
                         {
@@ -76,7 +79,7 @@ public class BasicServerGUI : MonoBehaviour
                                     room.JoinRoom(station);
                                     // JoinRoom changes room membership, so the pass stops here
                                     // instead of going on over a changed collection.
-                                    return;
+                                    GUIUtility.ExitGUI();
                                 }
                             }
 
@@ -171,10 +174,11 @@ public class BasicServerGUI : MonoBehaviour
                                 networkClient.PlayerObject.GetComponent<NetworkVariableTest>().StartDownshiftClientRpc((ulong)station.clientID, roomID.ToString(), multiplayer, raceCount, barriers, nitros, trackchoice, freeCam, vehicleChoice);
                             }
                         }
-                        return;
+                        GUIUtility.ExitGUI();
                     }
                     GUILayout.Space(5);
-                    GUILayout.BeginScrollView(Vector2.zero, GUILayout.Width(530), GUILayout.Height(1000));
+                    roomScrollPositions.TryGetValue(i, out Vector2 roomScrollPosition);
+                    roomScrollPositions[i] = GUILayout.BeginScrollView(roomScrollPosition, GUILayout.Width(530), GUILayout.Height(1000));
                     foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[i].stations)
                     {
                         GUILayout.BeginVertical("box");
@@ -198,12 +202,13 @@ public class BasicServerGUI : MonoBehaviour
                             // LeaveRoom changes the station list being looped over, so the pass
                             // stops here.
                             NetworkServer.instance.rooms[i].LeaveRoom(station);
-                            return;
+                            GUIUtility.ExitGUI();
                         }
 
                         GUILayout.EndVertical();
                         GUILayout.Space(10);
                     }
+                    GUILayout.EndScrollView();
                 }
                 else
                 {
@@ -223,7 +228,7 @@ public class BasicServerGUI : MonoBehaviour
                                 networkClient.PlayerObject.GetComponent<NetworkVariableTest>().QuitDownshiftClientRpc((ulong)station.clientID);
                             }
                         }
-                        return;
+                        GUIUtility.ExitGUI();
                     }
                     GUI.backgroundColor = Color.blue;
                     GUILayout.Label($"Stations In Room: ", stationText);
@@ -238,7 +243,6 @@ public class BasicServerGUI : MonoBehaviour
                     }
 
                 }
-                GUILayout.EndScrollView();
                 GUILayout.EndArea();
             }
         }

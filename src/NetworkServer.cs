@@ -138,7 +138,8 @@ public class NetworkServer : MonoBehaviour
 
     private void OnEnable()
     {
-        for(int i = 0; i < 6; i++)
+        // The stations and rooms are made once; enabling again keeps them.
+        for(int i = rooms.Count; i < 6; i++)
         {
             ArcadeStation newStation = new ArcadeStation();
             newStation.stationUI = stationUIs[i];
@@ -279,8 +280,12 @@ public class NetworkServer : MonoBehaviour
                     stationFound.clientID = clientID;
                     stationFound.stationUI.clientStation = stationFound;
 
-                    // send them back into the room they were originally in
+                    // send them back into the room they were originally in, if they were in one
                     int roomID = stationFound.chosenRoomID; // selected room id
+                    if (roomID == -1)
+                    {
+                        break;
+                    }
                     UnityEngine.Debug.Log("reentering room: " + roomID);
                     int barr = rooms[roomID - 1].barriers;
                     int nitro = rooms[roomID - 1].nitros;
@@ -364,6 +369,8 @@ public class NetworkServer : MonoBehaviour
 
     private void OnDisable()
     {
+        networkManager.OnClientConnectedCallback -= NetworkManager_OnClientConnectedCallback;
+        networkManager.OnClientDisconnectCallback -= NetworkManager_OnClientDisconnectCallback;
         networkManager.Shutdown();
     }
 }

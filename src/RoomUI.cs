@@ -44,8 +44,11 @@ public class RoomUI : MonoBehaviour
             {
 
                 room = NetworkServer.instance.rooms[x];
-                // This slot is picked by the room's position in the server list, not by roomUIID.
-                roomStations[x].room = room;
+                // Every station slot of this panel belongs to its room.
+                foreach (RoomStationUI roomStation in roomStations)
+                {
+                    roomStation.room = room;
+                }
 
                 return;
             }
@@ -68,9 +71,8 @@ public class RoomUI : MonoBehaviour
             for (int x = 0; x < roomStations.Count; x++)
             {
 
-                // Slot x always shows server station x, so stations must hold at least as many
-                // entries as roomStations.
-                if (NetworkServer.instance.stations[x].chosenRoomID == roomUIID + 1)
+                // Slot x shows server station x; a slot with no such station stays empty.
+                if (x < NetworkServer.instance.stations.Count && NetworkServer.instance.stations[x].chosenRoomID == roomUIID + 1)
                 {
                     roomStations[x].stationName.text = "Station: " + NetworkServer.instance.stations[x].computerName;
                     roomStations[x].station = NetworkServer.instance.stations[x];

@@ -71,12 +71,11 @@ public class StartGamePanel : MonoBehaviour
 
             for (int i = 0; i < roomStationOptions.Count; i++)
             {
-                // Option row i is paired with server station i, so stations needs at least as many
-                // entries as roomStationOptions.
-                NetworkServer.ArcadeStation station = NetworkServer.instance.stations[i];
+                // Option row i is paired with server station i; a row with no such station is hidden.
+                NetworkServer.ArcadeStation station = i < NetworkServer.instance.stations.Count ? NetworkServer.instance.stations[i] : null;
                 RoomStationOptions stationUI = roomStationOptions[i];
 
-                if (station.chosenRoomID == roomIDKey)
+                if (station != null && station.chosenRoomID == roomIDKey)
                 {
                     if (!roomStationOptions[i].overlay.activeInHierarchy)
                     {

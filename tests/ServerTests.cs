@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
+using UnityEngine;
 using Xunit;
 
 public class ServerTests
@@ -125,6 +126,11 @@ public class ServerTests
         Scene.Frames(6);
         Assert.Equal(("", -1, false), (station.computerName, station.chosenRoomID, station.isConnected));
         Assert.False(Server.rooms[0].isCreated);
+
+        // A station in no room is restored the same way.
+        Scene.Do("connect PC-2 127.0.0.12", "drop 3", "connect PC-2 127.0.0.12");
+        Assert.Equal((4ul, false, -1), (station.clientID, station.accidentalDiscconected, station.chosenRoomID));
+        Assert.DoesNotContain("Exception", Scene.Output);
     }
 
     [Fact]
@@ -141,6 +147,9 @@ public class ServerTests
         Assert.True(room.open);
         Assert.Equal(new[] { Server.stations[2] }, Server.rooms[1].stations);
         Assert.Equal(1, Server.rooms[1].maxStations);
+        Scene.Do("press Launch Room 2");
+        Assert.False(Server.rooms[1].open);
+        Assert.DoesNotContain("GUI Error", Scene.Output);
     }
 
     [Fact]
@@ -152,5 +161,10 @@ public class ServerTests
         Server.DisconnectingClient(station.clientID);
         Assert.DoesNotContain(station, Server.stations);
         Assert.Equal(new[] { Server.stations[0] }, Server.rooms[0].stations);
+
+        // The room's panels go on with one station fewer in the list.
+        Scene.Do("click Room1.Start", "click StartGame.Launch");
+        Assert.True(GameObject.Find("Room1.Quit").activeInHierarchy);
+        Assert.DoesNotContain("Exception", Scene.Output);
     }
 }

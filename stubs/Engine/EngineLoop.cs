@@ -282,10 +282,11 @@ namespace UnityEngine
             {
                 method?.Invoke(behaviour, null);
             }
-            catch (TargetInvocationException e)
+            catch (TargetInvocationException e) when (!(e.InnerException is ExitGUIException))
             {
                 Debug.LogException(e.InnerException);
             }
+            catch (TargetInvocationException) { }
         }
 
         static void Within(Action work)

@@ -2,6 +2,7 @@
 // not here. There is no renderer: each OnGUI pass is written down as a text screen (labels, [buttons],
 // grid cells with the selected one as [*cell*]) and printed when it changes. The action
 // `press <text> [n]` presses, in the next pass, the n-th button or grid cell that shows that text.
+// As in the engine, layout groups must be balanced in each pass unless GUIUtility.ExitGUI ends it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,20 +17,30 @@ namespace UnityEngine
         static readonly List<string> lines = new List<string>();
         static List<string> controls = new List<string>(), passControls = new List<string>();
         static string shown = "", pressText;
-        static int pressNumber, seen;
+        static int pressNumber, seen, groups;
         static bool pressed;
+        internal static bool exited;
 
         internal static void BeginPass()
         {
             lines.Clear();
             passControls = new List<string>();
             seen = 0;
-            pressed = false;
+            groups = 0;
+            pressed = exited = false;
+        }
+
+        internal static void Begin() => groups++;
+
+        internal static void End()
+        {
+            if (--groups < 0) { Debug.LogError("GUI Error: a layout group ended that was not begun"); }
         }
 
         internal static void EndPass()
         {
             controls = passControls;
+            if (groups > 0 && !exited) { Debug.LogError("GUI Error: " + groups + " layout groups left open at the end of OnGUI"); }
             if (pressText != null)
             {
                 Debug.Log("Nothing to press: " + pressText + " " + pressNumber);
@@ -69,12 +80,12 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static void BeginArea(Rect screenRect) => GUI.Write("----");
-        public static void EndArea() { }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
-        public static void EndScrollView() { }
-        public static void BeginVertical(string style) { }
-        public static void EndVertical() { }
+        public static void BeginArea(Rect screenRect) { GUI.Write("----"); GUI.Begin(); }
+        public static void EndArea() => GUI.End();
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { GUI.Begin(); return scrollPosition; }
+        public static void EndScrollView() => GUI.End();
+        public static void BeginVertical(string style) => GUI.Begin();
+        public static void EndVertical() => GUI.End();
         public static void Space(float pixels) { }
         public static GUILayoutOption Width(float width) => new GUILayoutOption();
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
@@ -96,6 +107,18 @@ namespace UnityEngine
             return selected;
         }
     }
+
+    public static class GUIUtility
+    {
+        /// <summary>Ends the OnGUI pass here; the engine drops the layout groups that are open.</summary>
+        public static void ExitGUI()
+        {
+            GUI.exited = true;
+            throw new ExitGUIException();
+        }
+    }
+
+    public sealed class ExitGUIException : Exception { }
 
     public sealed class GUILayoutOption { }
 
