@@ -68,7 +68,7 @@ public class NetworkClient : MonoBehaviour
     {
         if (networkManager.IsConnectedClient)
         {
-            if (networkManager.LocalClient != null)
+            if (networkManager.LocalClient != null && networkManager.LocalClient.PlayerObject != null)
             {
                 if ((Time.time - last_Time) >= 0.25f)
                 {
@@ -91,17 +91,21 @@ public class NetworkClient : MonoBehaviour
             // every 4 seconds, it will try to connect to a host that it had received.
             if ((Time.time - last_Time) >= 4f)
             {
-                if(ipAddressesConneected.Count > 0)
+                // NetworkFinder fills the list from its receiving thread.
+                lock (ipAddressesConneected)
                 {
-                    last_Time = Time.time;
-                    networkManager.Shutdown();
-                    ipaddress = ipAddressesConneected[0];
-                    networkManager.GetComponent<UnityTransport>().SetConnectionData(ipaddress, port, "0.0.0.0");
-                    if (!networkManager.ShutdownInProgress)
+                    if(ipAddressesConneected.Count > 0)
                     {
-                        ipAddressesConneected.RemoveAt(0);
-                        Debug.Log("Try Connecting: " + ipaddress);
-                        networkManager.StartClient();
+                        last_Time = Time.time;
+                        networkManager.Shutdown();
+                        ipaddress = ipAddressesConneected[0];
+                        networkManager.GetComponent<UnityTransport>().SetConnectionData(ipaddress, port, "0.0.0.0");
+                        if (!networkManager.ShutdownInProgress)
+                        {
+                            ipAddressesConneected.RemoveAt(0);
+                            Debug.Log("Try Connecting: " + ipaddress);
+                            networkManager.StartClient();
+                        }
                     }
                 }
             }
@@ -128,7 +132,7 @@ public class NetworkClient : MonoBehaviour
     {
         ConcurrentBag<string> addresses = new ConcurrentBag<string>();
         pinging = true;
-        ipAddressesConneected.Clear();
+        lock (ipAddressesConneected) { ipAddressesConneected.Clear(); }
 
         string hostIPAddress = "0.0.0.0";
         IPHostEntry host;
@@ -146,7 +150,7 @@ public class NetworkClient : MonoBehaviour
         Parallel.For(0, ipLimit, (int i, ParallelLoopState state) =>
         {
             string lookup = $"{splitIP[0]}.{splitIP[1]}.{splitIP[2]}.{i}";
-            Ping p = new Ping();//we want to ping
+            using Ping p = new Ping();//we want to ping
             PingOptions pingOps = new PingOptions();
 
             pingOps.DontFragment = true;//asking system to not split the data between more datagrams when it travels throug nodes(routers and switches)
@@ -160,7 +164,7 @@ public class NetworkClient : MonoBehaviour
             }
         });
 
-        ipAddressesConneected.AddRange(addresses);
+        lock (ipAddressesConneected) { ipAddressesConneected.AddRange(addresses); }
         addresses.Clear();
         pinging = false;
         Debug.Log("Network Pinged");

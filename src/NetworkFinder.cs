@@ -20,6 +20,7 @@ public class NetworkFinder : MonoBehaviour
     NetworkServer networkServer;
 
     public static NetworkFinder instance;
+    Task receiveTask;
 
     private void OnEnable()
     {
@@ -59,18 +60,23 @@ public class NetworkFinder : MonoBehaviour
 
     public void ReceiveUDP()
     {
-        Task task = Task.Run(async () =>
+        // One receiver at a time; it closes its port once the client is connected.
+        if (receiveTask != null && !receiveTask.IsCompleted) { return; }
+        Task task = receiveTask = Task.Run(async () =>
         {
             using (var client = new UdpClient(port))
             {
-                while (true)
+                while (!networkManager.IsConnectedClient)
                 {
                     UdpReceiveResult result = await client.ReceiveAsync();
                     receivedIP = Encoding.ASCII.GetString(result.Buffer);
                     if(receivedIP != "")
                     {
-                        networkClient.ipAddressesConneected.Clear();
-                        networkClient.ipAddressesConneected.Add(receivedIP);
+                        lock (networkClient.ipAddressesConneected)
+                        {
+                            networkClient.ipAddressesConneected.Clear();
+                            networkClient.ipAddressesConneected.Add(receivedIP);
+                        }
                     }
                 }
             }
@@ -83,7 +89,7 @@ public class NetworkFinder : MonoBehaviour
 
     public void SendUDP(string serverAddress, string clientAddress)
     {
-        UdpClient client = new UdpClient();
+        using UdpClient client = new UdpClient();
         Byte[] sendBytes = Encoding.ASCII.GetBytes(serverAddress);
 
         try
@@ -111,7 +117,7 @@ public class NetworkFinder : MonoBehaviour
         string[] splitIP = localIP.Split(".");
         // split out last part and create new ip with better format
 
-        UdpClient client = new UdpClient();
+        using UdpClient client = new UdpClient();
         Parallel.For(2, 255, (i) =>
         {
             string sendingIP = splitIP[0] + "." + splitIP[1] + "." + splitIP[2] + "." + i.ToString();

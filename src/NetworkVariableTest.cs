@@ -99,6 +99,11 @@ public class NetworkVariableTest : NetworkBehaviour
                 // When no drive holds the game, nothing happens and the server gets no reply.
                 if (isFound)
                 {    
+                    // A game that still runs is closed, so only one runs and it can be stopped.
+                    if (process is not null && !process.HasExited)
+                    {
+                        process.Kill();
+                    }
                     //Create and start data process
                     process = new Process
                     {
@@ -133,6 +138,12 @@ public class NetworkVariableTest : NetworkBehaviour
     /// </summary>
     private void Process_Exited(object sender, EventArgs e)
     {
+        // A game that a later start replaced is only released.
+        if (sender != process)
+        {
+            ((Process)sender).Dispose();
+            return;
+        }
         // Dispose and null the field so a later launch or Kill check sees no process.
         NetworkClient.instance.inGame = false;
         process.Dispose();

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using Microsoft.Win32;
 using TMPro;
 using Unity.Netcode;
@@ -70,6 +71,12 @@ public class StationTests
         Assert.Equal(">", Scene.Text("Launcher.Arrow"));
     }
 
+    static bool Gone(int id)
+    {
+        try { return Process.GetProcessById(id).HasExited; }
+        catch (ArgumentException) { return true; }
+    }
+
     [Fact]
     public void StartOrderRunsTheGameWithItsSettingsAndQuitOrderClosesIt()
     {
@@ -89,6 +96,15 @@ public class StationTests
         GameLauncherSettings.DownshiftLaunchSettings settings = JsonUtility.FromJson<GameLauncherSettings.DownshiftLaunchSettings>(File.ReadAllText(GameFolder + "/gamesettings.json"));
         Assert.Equal(("4242", 1, 3, 0, 1, 2, 1, 4, "Player: 1"), (settings.session, settings.modeSelection, settings.raceAmount, settings.barriers,
             settings.nitros, settings.trackSelection, settings.transmissionType, settings.vehicleSelection, settings.playerName));
+
+        // A second start closes the first game, whose end leaves the second one in place.
+        int first = ((Process)game.GetValue(player)).Id;
+        Scene.Do("start 4243 1 3 0 1 2 1 4");
+        Process second = (Process)game.GetValue(player);
+        Scene.Until(() => Gone(first));
+        Thread.Sleep(500);
+        Assert.Same(second, game.GetValue(player));
+        Assert.True(NetworkClient.instance.inGame);
 
         Scene.Do("quit");
         Scene.Until(() => !NetworkClient.instance.inGame);
