@@ -118,18 +118,18 @@ public class CharacterAnimations : MonoBehaviour
     /// Battle frames. Idle and attack allow 2 to 6 sprites and casting allows 2 to 8.
     /// </summary>
     [System.Serializable]
-    public static class BattleAnimations
+    public class BattleAnimations
     {
         [SerializeField]
         [MinMaxList(2, 6)]
-        public static List<Sprite> idle;
+        public List<Sprite> idle;
 
         [SerializeField]
         [MinMaxList(2, 6)]
-        static List<Sprite> attack;
+        List<Sprite> attack;
 
         [SerializeField]
         [MinMaxList(2, 8)]
-        static List<Sprite> castingMagic;
+        List<Sprite> castingMagic;
     }
 }
