@@ -29,6 +29,9 @@ public class FilesTests
         catch (IOException) { return false; }
     }
 
+    /// <summary>How often the handler has logged the time a compression or decompression took.</summary>
+    static int Timed() => Scene.Output.Split('\n').Count(line => line.StartsWith("Time: "));
+
     static void ExtractionDone()
     {
         FieldInfo task = typeof(GameFileTransferer).GetField("parallelUnzipTask", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -40,7 +43,7 @@ public class FilesTests
     {
         Build();
         Scene.Do("click Files.BeginCompression");
-        Scene.Until(() => GameFileHandler.instance.time > 0);
+        Scene.Until(() => Timed() == 1);
         Assert.True(File.Exists(Path.Combine(Copy, "sub", "b.bin.gz")));
         using (ZipArchive zip = ZipFile.OpenRead(Copy + ".zip"))
         {
@@ -53,16 +56,16 @@ public class FilesTests
     {
         Build();
         Scene.Do("click Files.BeginCompression");
-        Scene.Until(() => GameFileHandler.instance.time > 0);
+        Scene.Until(() => Timed() == 1);
         Scene.Do("click Files.BeginDecompression");
-        Scene.Until(() => GameFileHandler.instance.time > 0);
+        Scene.Until(() => Timed() == 2);
         Assert.True(SameBytes(Path.Combine(Original, "sub", "b.bin"), Path.Combine(Unzip, "sub", "b.bin")));
         Assert.Equal("first", File.ReadAllText(Path.Combine(Unzip, "a.txt")));
 
         File.WriteAllText(Path.Combine(Copy, "sub", "bad.gz"), "not gzip");
         Scene.Do("click Files.BeginDecompression");
         Scene.Until(() => Scene.Output.Contains("Exception:"));
-        Assert.Equal(0, GameFileHandler.instance.time);
+        Assert.Equal(2, Timed());
     }
 
     [Fact]
