@@ -282,11 +282,11 @@ namespace UnityEngine
             {
                 method?.Invoke(behaviour, null);
             }
-            catch (TargetInvocationException e) when (!(e.InnerException is ExitGUIException))
+            catch (TargetInvocationException e)
             {
-                Debug.LogException(e.InnerException);
+                // GUIUtility.ExitGUI ends an OnGUI pass on purpose; the engine logs nothing for it.
+                if (!(e.InnerException is ExitGUIException)) { Debug.LogException(e.InnerException); }
             }
-            catch (TargetInvocationException) { }
         }
 
         static void Within(Action work)
