@@ -50,7 +50,7 @@ public class BasicServerGUI : MonoBehaviour
                 GUILayout.BeginVertical("box");
                 string stationName = station.clientID.ToString();
                 // A station whose client is not connected is shown by its numeric client id.
-                if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
+                if (networkManager.ConnectedClients.TryGetValue(station.clientID, out var networkClient))
                 {
                     stationName = networkClient.PlayerObject.GetComponent<NetworkVariableTest>().ClientComputerName.Value.ToString();
                 }
@@ -112,26 +112,26 @@ public class BasicServerGUI : MonoBehaviour
                     GUILayout.Label($"Rooms: {NetworkServer.instance.rooms[i].roomID} is Open", stationText);
 
                     GUILayout.Label("Nitros:", stationText);
-                    string[] buttonLabels1 = { "Off", "On" };
+                    string[] nitroLabels = { "Off", "On" };
                     // SelectionGrid returns the selected index and it is written back every pass.
                     // Here 0 is Off and 1 is On.
-                    NetworkServer.instance.rooms[i].nitros = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].nitros, buttonLabels1, 2, optionButtons);
+                    NetworkServer.instance.rooms[i].nitros = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].nitros, nitroLabels, 2, optionButtons);
 
 
                     GUILayout.Label("Barriers:", stationText);
-                    string[] buttonLabels2 = { "Off", "On" };
-                    NetworkServer.instance.rooms[i].barriers = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].barriers, buttonLabels2, 2, optionButtons);
+                    string[] barrierLabels = { "Off", "On" };
+                    NetworkServer.instance.rooms[i].barriers = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].barriers, barrierLabels, 2, optionButtons);
 
                     GUILayout.Label("Races:", stationText);
-                    string[] buttonLabels3 = { "Unlimited", "1 Race", "2 Races", "3 Races", "4 Races", "5 Races ", "6 Races" };
+                    string[] raceLabels = { "Unlimited", "1 Race", "2 Races", "3 Races", "4 Races", "5 Races ", "6 Races" };
                     // Index 0 means unlimited. Any other index equals the race count.
-                    NetworkServer.instance.rooms[i].maxRaces = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].maxRaces, buttonLabels3, 4, optionButtons);
+                    NetworkServer.instance.rooms[i].maxRaces = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].maxRaces, raceLabels, 4, optionButtons);
 
                     GUILayout.Label("First Track:", stationText);
-                    string[] buttonLabels4 = { "Choose in Game", "Tri-Pines", "Red Dunes", "Coastal Cruise", "Arctic Circle", "Highland Hills" };
+                    string[] trackLabels = { "Choose in Game", "Tri-Pines", "Red Dunes", "Coastal Cruise", "Arctic Circle", "Highland Hills" };
                     // Index 0 leaves the track choice to the game. Indices 1 to 5 are the tracks
                     // in this order.
-                    NetworkServer.instance.rooms[i].trackSelection = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].trackSelection, buttonLabels4, 4, optionButtons);
+                    NetworkServer.instance.rooms[i].trackSelection = GUILayout.SelectionGrid(NetworkServer.instance.rooms[i].trackSelection, trackLabels, 4, optionButtons);
 
                     GUILayout.Space(5);
 
@@ -156,7 +156,7 @@ public class BasicServerGUI : MonoBehaviour
                         foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[i].stations)
                         {
                             // Stations whose client is no longer connected get no start call.
-                            if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
+                            if (networkManager.ConnectedClients.TryGetValue(station.clientID, out var networkClient))
                             {
                                 int barriers = NetworkServer.instance.rooms[i].barriers;
                                 int nitros = NetworkServer.instance.rooms[i].nitros;
@@ -171,7 +171,7 @@ public class BasicServerGUI : MonoBehaviour
                                 int vehicleChoice = station.vehicleSelection - 1;
                                 // Automatic (0) is sent as freeCam 1. Manual is sent as 0.
                                 int freeCam = station.transmissionType == 0 ? 1 : 0;
-                                networkClient.PlayerObject.GetComponent<NetworkVariableTest>().StartDownshiftClientRpc((ulong)station.clientID, roomID.ToString(), multiplayer, raceCount, barriers, nitros, trackchoice, freeCam, vehicleChoice);
+                                networkClient.PlayerObject.GetComponent<NetworkVariableTest>().StartDownshiftClientRpc(station.clientID, roomID.ToString(), multiplayer, raceCount, barriers, nitros, trackchoice, freeCam, vehicleChoice);
                             }
                         }
                         GUIUtility.ExitGUI();
@@ -184,18 +184,18 @@ public class BasicServerGUI : MonoBehaviour
                         GUILayout.BeginVertical("box");
                         GUI.backgroundColor = Color.blue;
                         string stationName = station.clientID.ToString();
-                        if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
+                        if (networkManager.ConnectedClients.TryGetValue(station.clientID, out var networkClient))
                         {
                             stationName = networkClient.PlayerObject.GetComponent<NetworkVariableTest>().ClientComputerName.Value.ToString();
                         }
                         GUILayout.Label($"-------- Station: {stationName} --------", stationText);
                         GUILayout.Label($"Transmission Type:", stationText);
-                        string[] buttonLabels5 = { "Automatic", "Manual" };
-                        station.transmissionType = GUILayout.SelectionGrid(station.transmissionType, buttonLabels5, 2, optionButtons);
+                        string[] transmissionLabels = { "Automatic", "Manual" };
+                        station.transmissionType = GUILayout.SelectionGrid(station.transmissionType, transmissionLabels, 2, optionButtons);
 
                         GUILayout.Label($"Vehicle:", stationText);
-                        string[] buttonLabels6 = { "Choose in Game", "'76 Competitor", "GT-400F", "Hakosuka R", "Stuttgart119", "Takumi 86", "V10 Hurricane" };
-                        station.vehicleSelection = GUILayout.SelectionGrid(station.vehicleSelection, buttonLabels6, 4, optionButtons);
+                        string[] vehicleLabels = { "Choose in Game", "'76 Competitor", "GT-400F", "Hakosuka R", "Stuttgart119", "Takumi 86", "V10 Hurricane" };
+                        station.vehicleSelection = GUILayout.SelectionGrid(station.vehicleSelection, vehicleLabels, 4, optionButtons);
 
                         if (GUILayout.Button($"Station: {stationName} -- Leave Room", stationButton, GUILayout.Height(50)))
                         {
@@ -222,10 +222,10 @@ public class BasicServerGUI : MonoBehaviour
                         foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[i].stations)
                         {
 
-                            if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
+                            if (networkManager.ConnectedClients.TryGetValue(station.clientID, out var networkClient))
                             {
                                 // Only connected stations are told to quit.
-                                networkClient.PlayerObject.GetComponent<NetworkVariableTest>().QuitDownshiftClientRpc((ulong)station.clientID);
+                                networkClient.PlayerObject.GetComponent<NetworkVariableTest>().QuitDownshiftClientRpc(station.clientID);
                             }
                         }
                         GUIUtility.ExitGUI();
@@ -235,7 +235,7 @@ public class BasicServerGUI : MonoBehaviour
                     foreach (NetworkServer.ArcadeStation station in NetworkServer.instance.rooms[i].stations)
                     {
                         string stationName = station.clientID.ToString();
-                        if (networkManager.ConnectedClients.TryGetValue((ulong)station.clientID, out var networkClient))
+                        if (networkManager.ConnectedClients.TryGetValue(station.clientID, out var networkClient))
                         {
                             stationName = networkClient.PlayerObject.GetComponent<NetworkVariableTest>().ClientComputerName.Value.ToString();
                         }
