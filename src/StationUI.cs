@@ -44,12 +44,12 @@ public class StationUI : MonoBehaviour
                 // The list is rebuilt every frame while shown, always in this order: the basic
                 // entry, one Join entry per joinable room, then Create Multiplayer and Create
                 // Singleplayer. DropDownChanged depends on this order.
-                List<TMP_Dropdown.OptionData> ddm = new List<TMP_Dropdown.OptionData>();
+                List<TMP_Dropdown.OptionData> options = new List<TMP_Dropdown.OptionData>();
 
                 //Basic option
                 string basic = NetworkServer.instance.openRoomCount == 0 ? "Create Room" : "Join/Create Room";
-                TMP_Dropdown.OptionData basicddm = new TMP_Dropdown.OptionData(basic);
-                ddm.Add(basicddm);
+                TMP_Dropdown.OptionData basicOption = new TMP_Dropdown.OptionData(basic);
+                options.Add(basicOption);
 
                 //Joinable Rooms - Not single player, has space and is created
                 foreach (NetworkServer.Room room in NetworkServer.instance.rooms)
@@ -58,21 +58,21 @@ public class StationUI : MonoBehaviour
                     // rooms never take joiners.
                     if (room.isCreated && room.open && room.maxStations != 1 && room.openSpots())
                     {
-                        TMP_Dropdown.OptionData empty = new TMP_Dropdown.OptionData("Join Room " + room.roomID.ToString());
-                        ddm.Add(empty);
+                        TMP_Dropdown.OptionData joinOption = new TMP_Dropdown.OptionData("Join Room " + room.roomID.ToString());
+                        options.Add(joinOption);
                     }
                 }
 
 
                 //Create Multiplayer
-                TMP_Dropdown.OptionData empty2 = new TMP_Dropdown.OptionData("Create Multiplayer");
-                ddm.Add(empty2);
+                TMP_Dropdown.OptionData createMultiplayerOption = new TMP_Dropdown.OptionData("Create Multiplayer");
+                options.Add(createMultiplayerOption);
 
                 //Create singleplayer
-                TMP_Dropdown.OptionData empty3 = new TMP_Dropdown.OptionData("Create Singleplayer ");
-                ddm.Add(empty3);
+                TMP_Dropdown.OptionData createSingleplayerOption = new TMP_Dropdown.OptionData("Create Singleplayer ");
+                options.Add(createSingleplayerOption);
 
-                joinRoom.options = ddm;
+                joinRoom.options = options;
 
                 //If joined a room, disable the dropdown
                 if(clientStation.chosenRoomID != -1)
