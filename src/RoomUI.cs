@@ -224,21 +224,21 @@ public class RoomUI : MonoBehaviour
         // matched by reference.
         for (int y = 0; y < NetworkServer.instance.stations.Count; y++)
         {
-            NetworkServer.ArcadeStation ARstation = NetworkServer.instance.stations[y];
+            NetworkServer.ArcadeStation serverStation = NetworkServer.instance.stations[y];
 
             for (int i = 0; i < room.stations.Count; i++)
             {
                
                 ArcadeStation station = room.stations[i];
                 // Use reference comparison instead of ID
-                if (ARstation == station)
+                if (serverStation == station)
                 {
-                    ARstation.transmissionType = 1;
-                    ARstation.vehicleSelection = -1;
+                    serverStation.transmissionType = 1;
+                    serverStation.vehicleSelection = -1;
                     // A station whose client has dropped is still reset here but gets no RPC.
-                    if (NetworkManager.Singleton.ConnectedClients.TryGetValue(ARstation.clientID, out var client))
+                    if (NetworkManager.Singleton.ConnectedClients.TryGetValue(serverStation.clientID, out var client))
                     {
-                        client.PlayerObject.GetComponent<NetworkVariableTest>().QuitDownshiftClientRpc(ARstation.clientID);
+                        client.PlayerObject.GetComponent<NetworkVariableTest>().QuitDownshiftClientRpc(serverStation.clientID);
                     }
                 }
             }

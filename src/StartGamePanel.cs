@@ -73,7 +73,7 @@ public class StartGamePanel : MonoBehaviour
             {
                 // Option row i is paired with server station i; a row with no such station is hidden.
                 NetworkServer.ArcadeStation station = i < NetworkServer.instance.stations.Count ? NetworkServer.instance.stations[i] : null;
-                RoomStationOptions stationUI = roomStationOptions[i];
+                RoomStationOptions stationOptions = roomStationOptions[i];
 
                 if (station != null && station.chosenRoomID == roomIDKey)
                 {
@@ -82,12 +82,12 @@ public class StartGamePanel : MonoBehaviour
                         roomStationOptions[i].overlay.SetActive(true);
                     }
 
-                    stationUI.stationText.text = "Station: " + station.computerName;
+                    stationOptions.stationText.text = "Station: " + station.computerName;
 
                     // This overwrites the values QuitDownshift leaves on a station with the
                     // current dropdown choices.
-                    station.transmissionType = stationUI.transmission.value;
-                    station.vehicleSelection = stationUI.vehicle.value;
+                    station.transmissionType = stationOptions.transmission.value;
+                    station.vehicleSelection = stationOptions.vehicle.value;
                 }
                 else
                 {
