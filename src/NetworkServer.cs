@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using Unity.Collections;
 using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using Unity.Mathematics;
 using TMPro;
@@ -145,11 +146,11 @@ public class NetworkServer : MonoBehaviour
             newStation.stationUI = stationUIs[i];
 
             Room newRoom = new Room();
-            int num = i + 1;
-            newRoom.roomID = num;
-            newRoom.roomName = "Room " + num.ToString();
+            int roomID = i + 1;
+            newRoom.roomID = roomID;
+            newRoom.roomName = "Room " + roomID.ToString();
             newRoom.roomUI = roomUIs[i];
-            newRoom.roomUI.roomUIID = num - 1;
+            newRoom.roomUI.roomUIID = roomID - 1;
 
             stations.Add(newStation);
             rooms.Add(newRoom);
@@ -172,25 +173,25 @@ public class NetworkServer : MonoBehaviour
             ).ToString();
         }
         instance = this;
-        networkManager = this.GetComponent<NetworkManager>();
-        Unity.Netcode.NetworkManager.Singleton.GetComponent<Unity.Netcode.Transports.UTP.UnityTransport>().SetConnectionData(ipaddress, port, "0.0.0.0");
+        networkManager = GetComponent<NetworkManager>();
+        NetworkManager.Singleton.GetComponent<UnityTransport>().SetConnectionData(ipaddress, port, "0.0.0.0");
         networkManager.OnClientConnectedCallback += NetworkManager_OnClientConnectedCallback;
         networkManager.OnClientDisconnectCallback += NetworkManager_OnClientDisconnectCallback;
         networkManager.StartServer();
     }
 
-    private void NetworkManager_OnClientConnectedCallback(ulong obj)
+    private void NetworkManager_OnClientConnectedCallback(ulong clientID)
     {
         UnityEngine.Debug.Log("client connected!");
-        StartCoroutine(WaitForNetworkObject(obj));
+        StartCoroutine(WaitForNetworkObject(clientID));
     }
 
-    private void NetworkManager_OnClientDisconnectCallback(ulong obj)
+    private void NetworkManager_OnClientDisconnectCallback(ulong clientID)
     {
         ArcadeStation station = null;
         for(int i = 0; i < stations.Count; i++)
         {
-            if(stations[i].clientID == obj)
+            if(stations[i].clientID == clientID)
             {
                 station = stations[i];
                 break;
@@ -215,26 +216,26 @@ public class NetworkServer : MonoBehaviour
                 last_Time = networkManager.NetworkTimeSystem.ServerTime;
                 for (int i = 0; i < stations.Count; i++)
                 {
-                    var v = stations[i];
+                    var station = stations[i];
 
-                    if (v.accidentalDiscconected)
+                    if (station.accidentalDiscconected)
                     {                
-                        if (v.timeToReconnect <= Time.time)
+                        if (station.timeToReconnect <= Time.time)
                         {
-                            if (v.chosenRoomID != -1)
+                            if (station.chosenRoomID != -1)
                             {
                                 // leave the room
-                                rooms[v.chosenRoomID - 1].LeaveRoom(v);
+                                rooms[station.chosenRoomID - 1].LeaveRoom(station);
                             }
 
-                            v.isConnected = false;
-                            v.accidentalDiscconected = false;
-                            v.timeToReconnect = 0f;
-                            v.computerName = "";
-                            v.ipaddress = "";
-                            v.chosenRoomID = -1;
-                            v.transmissionType = 0;
-                            v.vehicleSelection = 0;
+                            station.isConnected = false;
+                            station.accidentalDiscconected = false;
+                            station.timeToReconnect = 0f;
+                            station.computerName = "";
+                            station.ipaddress = "";
+                            station.chosenRoomID = -1;
+                            station.transmissionType = 0;
+                            station.vehicleSelection = 0;
                             break;
                         }
                     }
@@ -245,17 +246,17 @@ public class NetworkServer : MonoBehaviour
 
     public IEnumerator WaitForNetworkObject(ulong clientID)
     {
-        NetworkVariableTest v = null;
+        NetworkVariableTest networkVariableTest = null;
         if (NetworkManager.Singleton.ConnectedClients.TryGetValue(clientID, out var networkClient))
         {
-            v = networkClient.PlayerObject.GetComponent<NetworkVariableTest>();
+            networkVariableTest = networkClient.PlayerObject.GetComponent<NetworkVariableTest>();
         }
-        while (v.ClientComputerName.Value.ToString().Length == 0 && v.ClientIPAddress.Value.ToString().Length == 0)
+        while (networkVariableTest.ClientComputerName.Value.ToString().Length == 0 && networkVariableTest.ClientIPAddress.Value.ToString().Length == 0)
         {
             yield return new WaitForSeconds(0.1f);
         }
-        Debug.Log(v.ClientComputerName.Value.ToString());
-        Debug.Log(v.ClientIPAddress.Value.ToString());
+        Debug.Log(networkVariableTest.ClientComputerName.Value.ToString());
+        Debug.Log(networkVariableTest.ClientIPAddress.Value.ToString());
         Debug.Log("Found network!");
         CreateArcadeStation(clientID);
     }
@@ -330,8 +331,6 @@ public class NetworkServer : MonoBehaviour
                 rooms[i].sessionStarted = false;
                 rooms[i].maxStations = maxStations;
                 rooms[i].stations.Add(station);
-                RoomUI room = rooms[i].roomUI;
-                rooms[i].roomUI = room;
                 station.chosenRoomID = rooms[i].roomID; // placed station into the room
                 UnityEngine.Debug.Log("got room");
                 break;
