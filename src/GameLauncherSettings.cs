@@ -37,8 +37,7 @@ public class GameLauncherSettings : MonoBehaviour
     public void SetDownshiftLaunchSettings(string path, string sessionID, int races, int mode, int barriers, int nitros, int track, int transmission, int vehicle)
     {
         Debug.Log("boop!!!");
-        downshiftLaunchSettings = new DownshiftLaunchSettings();
-        string path2 = path + "gamesettings.json";
+        string settingsPath = path + "gamesettings.json";
         downshiftLaunchSettings = new DownshiftLaunchSettings();
         downshiftLaunchSettings.playerName = "Player: " + NetworkManager.Singleton.LocalClientId;
         downshiftLaunchSettings.session = sessionID;
@@ -49,13 +48,13 @@ public class GameLauncherSettings : MonoBehaviour
         downshiftLaunchSettings.vehicleSelection = vehicle;
         downshiftLaunchSettings.trackSelection = track;
         downshiftLaunchSettings.transmissionType = transmission;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
 
     public void NextRaceSettings()
     {
-        string json2 = File.ReadAllText("gamesettings.json");
-        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json2);
+        string json = File.ReadAllText("gamesettings.json");
+        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json);
 
         if (downshiftLaunchSettings.raceAmount > 0)
         {
@@ -88,55 +87,55 @@ public class GameLauncherSettings : MonoBehaviour
 
     public void ChangePlayerName(string value)
     {
-        string path2 = "gamesettings.json";
+        string settingsPath = "gamesettings.json";
         downshiftLaunchSettings.playerName = value;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
     public void ChangeModeSelection(int value)
     {
-        string path2 = "gamesettings.json";
+        string settingsPath = "gamesettings.json";
         downshiftLaunchSettings.modeSelection = value;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
     public void ChangeVehicleSelection(int value)
     {
-        string path2 = "gamesettings.json";
+        string settingsPath = "gamesettings.json";
         downshiftLaunchSettings.vehicleSelection = value;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
     public void ChangeTransmission(int value)
     {
-        string json2 = File.ReadAllText("gamesettings.json");
-        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json2);
-        string path2 = "gamesettings.json";
+        string json = File.ReadAllText("gamesettings.json");
+        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json);
+        string settingsPath = "gamesettings.json";
         downshiftLaunchSettings.transmissionType = value;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
 
     public void ChangeBarrier(int value)
     {
-        string json2 = File.ReadAllText("gamesettings.json");
-        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json2);
-        string path2 = "gamesettings.json";
+        string json = File.ReadAllText("gamesettings.json");
+        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json);
+        string settingsPath = "gamesettings.json";
         downshiftLaunchSettings.barriers = value;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
 
     public void ChangeNitros(int value)
     {
-        string json2 = File.ReadAllText("gamesettings.json");
-        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json2);
-        string path2 = "gamesettings.json";
+        string json = File.ReadAllText("gamesettings.json");
+        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json);
+        string settingsPath = "gamesettings.json";
         downshiftLaunchSettings.nitros = value;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
 
     public void ChangeMaxRaceTime(int value)
     {
-        string json2 = File.ReadAllText("gamesettings.json");
-        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json2);
-        string path2 = "gamesettings.json";
+        string json = File.ReadAllText("gamesettings.json");
+        downshiftLaunchSettings = JsonUtility.FromJson<DownshiftLaunchSettings>(json);
+        string settingsPath = "gamesettings.json";
         downshiftLaunchSettings.maxRaceTime = value;
-        File.WriteAllText(path2, JsonUtility.ToJson(downshiftLaunchSettings));
+        File.WriteAllText(settingsPath, JsonUtility.ToJson(downshiftLaunchSettings));
     }
 }
