@@ -195,17 +195,16 @@ public class GameFileHandler : MonoBehaviour
     public void CompressFile(FileInfo fileInfo, string originalPath, string copyToPath)
     {
         string path = fileInfo.FullName;
-        string path2 = copyToPath + path.Substring(originalPath.Length, (path.Length - originalPath.Length) - fileInfo.Name.Length);
+        string folderPath = copyToPath + path.Substring(originalPath.Length, (path.Length - originalPath.Length) - fileInfo.Name.Length);
 
         string nameToCopy = fileInfo.Name + ".gz";
-        string your_path = path2;
-        if (!Directory.Exists(path2))
+        if (!Directory.Exists(folderPath))
         {
-            Directory.CreateDirectory(path2);
+            Directory.CreateDirectory(folderPath);
         }
         using (FileStream originFileStream = File.Open(path, FileMode.Open))
         {
-            using (FileStream compressedFileStream = File.Create(your_path + nameToCopy))
+            using (FileStream compressedFileStream = File.Create(folderPath + nameToCopy))
             {
                 using (GZipStream compressor = new GZipStream(compressedFileStream, CompressionMode.Compress))
                 {
@@ -218,12 +217,12 @@ public class GameFileHandler : MonoBehaviour
     public void DecompressFile(FileInfo fileInfo, string originalPath, string copyToPath)
     {
         string path = fileInfo.FullName;
-        string path2 = copyToPath + path.Substring(originalPath.Length, (path.Length - originalPath.Length) - fileInfo.Name.Length);
-        string decompressFile = path2 + fileInfo.Name.Substring(0, fileInfo.Name.Length - 3);
+        string folderPath = copyToPath + path.Substring(originalPath.Length, (path.Length - originalPath.Length) - fileInfo.Name.Length);
+        string decompressFile = folderPath + fileInfo.Name.Substring(0, fileInfo.Name.Length - 3);
 
-        if (!Directory.Exists(path2))
+        if (!Directory.Exists(folderPath))
         {
-            Directory.CreateDirectory(path2);
+            Directory.CreateDirectory(folderPath);
         }
         using (FileStream originFileStream = File.Open(path, FileMode.Open))
         {
@@ -246,7 +245,7 @@ public class GameFileHandler : MonoBehaviour
 
         Debug.Log("Compressing File...");
         stationUI.stationInfo.text = "Compressing File...";
-        Task neededTask = Task.Run(() =>
+        compressingHandlerTask.compressingTask = Task.Run(() =>
         {
             using (FileStream zipToOpen = new FileStream(filePath + ".zip", FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
@@ -262,7 +261,6 @@ public class GameFileHandler : MonoBehaviour
                 }
             }
         });
-        compressingHandlerTask.compressingTask = neededTask;
         compressingHandlerTask.ipaddress = ipaddress;
         compressingHandlerTask.fileFullName = filePath + ".zip";
         CompressingTasks.Add(compressingHandlerTask);
@@ -288,8 +286,7 @@ public class GameFileHandler : MonoBehaviour
 
             Parallel.For(0, files.Length, (int x, ParallelLoopState state) =>
             {
-                string crossPathPartialName = files[x].FullName.Substring((copyPath.Length + 1));
-                string path2 = Path.GetFullPath(Path.Combine(copyPath, files[x].FullName));
+                string crossPathPartialName = files[x].FullName.Substring(copyPath.Length + 1);
                 Tuple<string, string> key = new Tuple<string, string>(files[x].FullName, crossPathPartialName);
 
                 fileInfos.Add(key);

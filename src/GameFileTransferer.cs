@@ -123,8 +123,7 @@ public class GameFileTransferer : MonoBehaviour
             }
             catch (OperationCanceledException e)
             {
-                string s = $"{nameof(OperationCanceledException)} thrown with message: {e.Message}";
-                clientMessage = s;
+                clientMessage = $"{nameof(OperationCanceledException)} thrown with message: {e.Message}";
             }
             finally
             {
@@ -191,23 +190,23 @@ public class GameFileTransferer : MonoBehaviour
                 using (ZipArchive archive = ZipFile.Open(zipPath, ZipArchiveMode.Read))
                 {
                     ZipArchiveEntry fileEntry = archive.GetEntry(files[x]);
-                    string path2 = Path.GetFullPath(Path.Combine(extractPath, fileEntry.FullName));
-                    if (!path2.StartsWith(extractRoot, StringComparison.OrdinalIgnoreCase))
+                    string entryPath = Path.GetFullPath(Path.Combine(extractPath, fileEntry.FullName));
+                    if (!entryPath.StartsWith(extractRoot, StringComparison.OrdinalIgnoreCase))
                     {
                         Debug.Log("Skipping entry outside of extraction folder: " + fileEntry.FullName);
                         return;
                     }
 
-                    string s1 = Path.GetDirectoryName(path2);
-                    if (!Directory.Exists(s1))
+                    string entryFolder = Path.GetDirectoryName(entryPath);
+                    if (!Directory.Exists(entryFolder))
                     {
-                        Directory.CreateDirectory(s1);
+                        Directory.CreateDirectory(entryFolder);
                     }
 
                     // A folder entry only makes its folder.
                     if (fileEntry.Name.Length > 0)
                     {
-                        fileEntry.ExtractToFile(path2, true);
+                        fileEntry.ExtractToFile(entryPath, true);
                     }
                 };
             });
