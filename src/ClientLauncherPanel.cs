@@ -25,8 +25,8 @@ public class ClientLauncherPanel : MonoBehaviour
     public void LateUpdate()
     {
         string connection = NetworkManager.Singleton.IsConnectedClient ? $"Connected to IP Address: {NetworkClient.instance.ipaddress}" : $"Connecting...";
-        string InGame = $"In Game: {NetworkClient.instance.inGame.ToString()}";
-        clientInfoText.text = connection + "\n" + InGame;
+        string inGame = $"In Game: {NetworkClient.instance.inGame}";
+        clientInfoText.text = connection + "\n" + inGame;
     }
 
     public void Expand()

@@ -35,7 +35,7 @@ public class FloorGrid : MonoBehaviour
 
                 // Adds a small marker sphere at each vertex, named by its index, in world space.
                 GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                sphere.gameObject.name = "Index: " + index;
+                sphere.name = "Index: " + index;
                 sphere.transform.localScale = new Vector3(0.15f, 0.15f, 0.15f);
                 sphere.transform.position = gridVertices[index];
             }

@@ -35,8 +35,7 @@ public class NetworkClient : MonoBehaviour
         if (IsAllLocal)
         {
             string hostIPAddress = "0.0.0.0";
-            IPHostEntry host;
-            host = Dns.GetHostEntry(Dns.GetHostName());
+            IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
             foreach (IPAddress ip in host.AddressList)
             {
                 if (ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
@@ -135,8 +134,7 @@ public class NetworkClient : MonoBehaviour
         lock (ipAddressesConneected) { ipAddressesConneected.Clear(); }
 
         string hostIPAddress = "0.0.0.0";
-        IPHostEntry host;
-        host = Dns.GetHostEntry(Dns.GetHostName());
+        IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
         foreach (IPAddress ip in host.AddressList)
         {
             if (ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
